@@ -1,6 +1,7 @@
 using GTA;
 using GTA.Math;
 using SixStar.Enums;
+using TalleNia.Helpers;
 using System;
 using System.Collections.Generic;
 using System.Linq;

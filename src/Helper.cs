@@ -1,7 +1,7 @@
 using GTA;
 using GTA.Math;
 using GTA.Native;
-using SixStar.Helpers;
+using TalleNia.Helpers;
 
 namespace NewsHelicopter
 {
@@ -23,7 +23,7 @@ namespace NewsHelicopter
         /// </summary>
         public static bool IsHealthy(this Ped e) => e != null && !e.IsInjured;
 
-        public static bool IsBeingArrested(this Player player, bool onArrestTask) => Function.Call<bool>(Hash.IS_PLAYER_BEING_ARRESTED, player.Handle, onArrestTask);
+        public static bool IsBeingArrested(this Player player, bool onArrestTask = false) => Function.Call<bool>(Hash.IS_PLAYER_BEING_ARRESTED, player.Handle, onArrestTask);
 
         public static bool IsWantedAndSeenByCops(this Player player) => Function.Call<bool>(Hash.IS_WANTED_AND_HAS_BEEN_SEEN_BY_COPS, player.Handle);
 

@@ -1,0 +1,87 @@
+// Stand-in for the script host's GTA.Native: each native hash that the mod reaches acts on the
+// simulated world of ScriptDomain; a hash that it does not reach throws.
+using System;
+using System.Linq;
+
+namespace GTA.Native
+{
+    public enum Hash : ulong
+    {
+        SET_PED_PROP_INDEX,
+        HIDE_HUD_AND_RADAR_THIS_FRAME,
+        REPLAY_PREVENT_RECORDING_THIS_FRAME,
+        IS_PLAYER_BEING_ARRESTED,
+        IS_WANTED_AND_HAS_BEEN_SEEN_BY_COPS,
+        SUPPRESS_LOSING_WANTED_LEVEL_IF_HIDDEN_THIS_FRAME,
+        UPDATE_WANTED_POSITION_THIS_FRAME,
+        IS_TARGET_PED_IN_PERCEPTION_AREA,
+        DOES_VEHICLE_HAVE_SEARCHLIGHT,
+        IS_SPHERE_VISIBLE,
+        SET_CAM_AFFECTS_AIMING,
+        SET_CINEMATIC_MODE_ACTIVE,
+        SET_CINEMATIC_BUTTON_ACTIVE,
+        SET_INPUT_EXCLUSIVE,
+    }
+
+    public sealed class InputArgument
+    {
+        internal readonly object value;
+
+        private InputArgument(object value)
+        {
+            this.value = value;
+        }
+
+        public static implicit operator InputArgument(int value) => new InputArgument(value);
+
+        public static implicit operator InputArgument(float value) => new InputArgument(value);
+
+        public static implicit operator InputArgument(bool value) => new InputArgument(value);
+
+        public override string ToString() => Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
+    }
+
+    public static class Function
+    {
+        public static void Call(Hash hash, params InputArgument[] arguments) => Call<bool>(hash, arguments);
+
+        public static T Call<T>(Hash hash, params InputArgument[] arguments)
+        {
+            object result = false;
+            switch (hash)
+            {
+                case Hash.HIDE_HUD_AND_RADAR_THIS_FRAME:
+                case Hash.REPLAY_PREVENT_RECORDING_THIS_FRAME:
+                case Hash.SET_INPUT_EXCLUSIVE:
+                    // Per-frame natives are recorded for this frame only.
+                    ScriptDomain.frameNatives.Add(hash);
+                    return default;
+                case Hash.IS_PLAYER_BEING_ARRESTED:
+                    result = Game.Player.arrested;
+                    break;
+                case Hash.IS_WANTED_AND_HAS_BEEN_SEEN_BY_COPS:
+                    result = ScriptDomain.PoliceSeePlayer && Game.Player.Wanted.WantedLevel > 0;
+                    break;
+                case Hash.DOES_VEHICLE_HAVE_SEARCHLIGHT:
+                    result = ScriptDomain.objects.OfType<Vehicle>().Any(v => v.Handle == (int)arguments[0].value && v.Model.HasTurret);
+                    break;
+                case Hash.SET_CINEMATIC_MODE_ACTIVE:
+                    ScriptDomain.CinematicMode = (bool)arguments[0].value;
+                    break;
+                case Hash.SET_CINEMATIC_BUTTON_ACTIVE:
+                    ScriptDomain.CinematicButton = (bool)arguments[0].value;
+                    break;
+                case Hash.SET_PED_PROP_INDEX:
+                case Hash.SET_CAM_AFFECTS_AIMING:
+                    break;
+                default:
+                    throw new NotImplementedException("native " + hash + " is not simulated");
+            }
+            if (!hash.ToString().StartsWith("IS_") && !hash.ToString().StartsWith("DOES_"))
+            {
+                ScriptDomain.Write("native " + hash + "(" + string.Join(", ", arguments.Select(a => a.ToString())) + ")");
+            }
+            return (T)result;
+        }
+    }
+}
