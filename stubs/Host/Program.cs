@@ -2,6 +2,7 @@
 // program as the host loads a scripts folder, runs the frames of the ScriptHookVDotNet3
 // stand-in's world, and reads one command a line from standard input, printing its log.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using GTA;
@@ -11,6 +12,19 @@ namespace Host
 {
     public static class Program
     {
+        /// <summary>
+        /// The model of each kind of vehicle that the player can be put in; none is on foot.
+        /// </summary>
+        private static readonly Dictionary<string, string> vehicleModels = new Dictionary<string, string>
+        {
+            ["none"] = "",
+            ["car"] = "sultan",
+            ["police"] = "police",
+            ["heli"] = "maverick",
+            ["plane"] = "luxor",
+            ["boat"] = "dinghy",
+        };
+
         public static void Main()
         {
             ScriptDomain.Logged += Console.WriteLine;
@@ -53,9 +67,7 @@ namespace Host
                     ScriptDomain.Zone = argument.ToUpperInvariant();
                     break;
                 case "vehicle":
-                    string[] kinds = { "none", "car", "police", "heli", "plane", "boat" };
-                    string[] models = { "", "sultan", "police", "maverick", "luxor", "dinghy" };
-                    ScriptDomain.PutPlayerInVehicle(models[Array.IndexOf(kinds, argument)]);
+                    ScriptDomain.PutPlayerInVehicle(vehicleModels[argument]);
                     break;
                 case "cam":
                     ScriptDomain.CinematicCamera = argument == "cinematic";

@@ -47,7 +47,6 @@ namespace GTA.Native
 
         public static T Call<T>(Hash hash, params InputArgument[] arguments)
         {
-            object result = false;
             switch (hash)
             {
                 case Hash.HIDE_HUD_AND_RADAR_THIS_FRAME:
@@ -57,31 +56,20 @@ namespace GTA.Native
                     ScriptDomain.frameNatives.Add(hash);
                     return default;
                 case Hash.IS_PLAYER_BEING_ARRESTED:
-                    result = Game.Player.arrested;
-                    break;
+                    return (T)(object)Game.Player.arrested;
                 case Hash.IS_WANTED_AND_HAS_BEEN_SEEN_BY_COPS:
-                    result = ScriptDomain.PoliceSeePlayer && Game.Player.Wanted.WantedLevel > 0;
-                    break;
+                    return (T)(object)(ScriptDomain.PoliceSeePlayer && Game.Player.Wanted.WantedLevel > 0);
                 case Hash.DOES_VEHICLE_HAVE_SEARCHLIGHT:
-                    result = ScriptDomain.objects.OfType<Vehicle>().Any(v => v.Handle == (int)arguments[0].value && v.Model.HasTurret);
-                    break;
-                case Hash.SET_CINEMATIC_MODE_ACTIVE:
-                    ScriptDomain.CinematicMode = (bool)arguments[0].value;
-                    break;
-                case Hash.SET_CINEMATIC_BUTTON_ACTIVE:
-                    ScriptDomain.CinematicButton = (bool)arguments[0].value;
-                    break;
+                    return (T)(object)ScriptDomain.objects.OfType<Vehicle>().Any(v => v.Handle == (int)arguments[0].value && v.Model.HasTurret);
                 case Hash.SET_PED_PROP_INDEX:
                 case Hash.SET_CAM_AFFECTS_AIMING:
-                    break;
+                case Hash.SET_CINEMATIC_MODE_ACTIVE:
+                case Hash.SET_CINEMATIC_BUTTON_ACTIVE:
+                    ScriptDomain.Write("native " + hash + "(" + string.Join(", ", arguments.Select(a => a.ToString())) + ")");
+                    return default;
                 default:
                     throw new NotImplementedException("native " + hash + " is not simulated");
             }
-            if (!hash.ToString().StartsWith("IS_") && !hash.ToString().StartsWith("DOES_"))
-            {
-                ScriptDomain.Write("native " + hash + "(" + string.Join(", ", arguments.Select(a => a.ToString())) + ")");
-            }
-            return (T)result;
         }
     }
 }

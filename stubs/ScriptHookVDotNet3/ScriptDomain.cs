@@ -62,10 +62,6 @@ namespace GTA
         /// </summary>
         public static bool CinematicCamera { get; set; }
 
-        internal static bool CinematicMode { get; set; }
-
-        internal static bool CinematicButton { get; set; }
-
         static ScriptDomain() => Reset();
 
         /// <summary>
@@ -92,8 +88,6 @@ namespace GTA
             MissionActive = false;
             Zone = "DOWNT";
             CinematicCamera = false;
-            CinematicMode = false;
-            CinematicButton = true;
             GameplayCamera.FollowPedCamViewMode = CamViewMode.ThirdPersonMedium;
             Game.Player.Reset(new Ped("player_one"));
         }
