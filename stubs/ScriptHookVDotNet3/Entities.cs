@@ -25,6 +25,7 @@ namespace GTA
             new Info("luxor", "plane", new Vector3(-10f, -11f, -1.5f), new Vector3(10f, 11f, 3.5f)),
             new Info("dinghy", "boat", new Vector3(-1.4f, -3.3f, -1f), new Vector3(1.4f, 3.3f, 1.1f)),
             new Info("s_m_m_pilot_01", "ped", new Vector3(-0.4f, -0.3f, -1f), new Vector3(0.4f, 0.3f, 0.9f)),
+            new Info("s_m_m_gentransport", "ped", new Vector3(-0.4f, -0.3f, -1f), new Vector3(0.4f, 0.3f, 0.9f)),
             new Info("a_m_y_business_02", "ped", new Vector3(-0.4f, -0.3f, -1f), new Vector3(0.4f, 0.3f, 0.9f)),
             new Info("a_f_y_business_02", "ped", new Vector3(-0.4f, -0.3f, -1f), new Vector3(0.4f, 0.3f, 0.8f)),
             new Info("player_zero", "ped", new Vector3(-0.4f, -0.3f, -1f), new Vector3(0.4f, 0.3f, 0.9f)),

@@ -35,6 +35,15 @@ namespace NewsHelicopter.Tests
         }
 
         [Fact]
+        public void ThePilotModelNamedByHashGetsItsProp()
+        {
+            Start("PilotModel=s_m_m_gentransport");
+            Run(Spawned);
+
+            Assert.Contains("native SET_PED_PROP_INDEX(" + Heli.Driver.Handle + ", 0, 1, 0, 0)", Log);
+        }
+
+        [Fact]
         public void HeadlineMasksHoldTheLevelAndTheLocation()
         {
             ScriptDomain.Reset();
