@@ -844,10 +844,13 @@ namespace NewsHelicopter
             gameTimeToChangeZoom = gameTime + (RandomNumber.Get(minTimeToChangeZoom, maxTimeToChangeZoom) * 1000);
             newsOverlay = Scaleform.RequestMovie("breaking_news");
 
-            // The overlay is requested on every attach. A failed request or load leaves the camera
-            // created but returns false, so attaching is retried on later ticks.
+            // The overlay is requested on every attach. A failed request or load destroys the
+            // camera and returns false, so attaching is retried on later ticks.
             if (!newsOverlay.IsValid)
+            {
+                DestroyCamera();
                 return false;
+            }
 
             float loadTimeOut = 2000f;
 
@@ -859,7 +862,7 @@ namespace NewsHelicopter
                 loadTimeOut -= Game.LastFrameTime * 1000f;
                 if (loadTimeOut <= 0f)
                 {
-                    newsOverlay.Dispose();
+                    DestroyCamera();
                     return false;
                 }
             }
@@ -987,7 +990,7 @@ namespace NewsHelicopter
             gameTimeToDestroyCamera = gameTime + (timeDestroyCamera * 1000);
 
             // Attaching returns at once when the camera already exists, so this only creates and
-            // loads once per helicopter.
+            // loads once per helicopter, unless an attach fails.
             if (!AttachCamera(helicopter))
             {
                 return false;
