@@ -112,8 +112,8 @@ namespace NewsHelicopter
         private bool hasToChangeInstructions = false;
         private bool shouldRefocusZoomOnTargetReacquire = false;
 
-        private readonly int tickIndex1 = 1;
-        private readonly int tickIndex2 = 2;
+        private readonly int renderCameraIndex = 1;
+        private readonly int zoomToTargetIndex = 2;
         private readonly int tickIndex3 = 3;
         private readonly int keyUpIndex = 4;
         private readonly int keyDownIndex = 5;
@@ -607,7 +607,7 @@ namespace NewsHelicopter
             // If the camera is gone, this per-frame action unregisters itself.
             if (!heliCamera.IsUsable())
             {
-                Renderer.RemoveActionTick(tickIndex2);
+                Renderer.RemoveActionTick(zoomToTargetIndex);
                 return;
             }
 
@@ -741,8 +741,8 @@ namespace NewsHelicopter
         {
             if (cameraActive && !toggle)
             {
-                Renderer.RemoveActionTick(tickIndex1);
-                Renderer.RemoveActionTick(tickIndex2);
+                Renderer.RemoveActionTick(renderCameraIndex);
+                Renderer.RemoveActionTick(zoomToTargetIndex);
 
                 if (cameraActive)
                 {
@@ -793,8 +793,8 @@ namespace NewsHelicopter
 
                         // While the view is active, rendering and zoom easing run every frame
                         // through the Renderer. This tick itself runs only every 1 to 15 seconds.
-                        Renderer.AddActionTick(tickIndex1, () => RenderCamera());
-                        Renderer.AddActionTick(tickIndex2, () => ZoomToTarget());
+                        Renderer.AddActionTick(renderCameraIndex, () => RenderCamera());
+                        Renderer.AddActionTick(zoomToTargetIndex, () => ZoomToTarget());
                         Debugger.Notify("Camera activated", Debug, false, null);
                     }
                 }
@@ -887,8 +887,8 @@ namespace NewsHelicopter
             canCameraBeActivated = false;
             shouldRefocusZoomOnTargetReacquire = false;
             cameraStatus = CameraPointing.None;
-            Renderer.RemoveActionTick(tickIndex1);
-            Renderer.RemoveActionTick(tickIndex2);
+            Renderer.RemoveActionTick(renderCameraIndex);
+            Renderer.RemoveActionTick(zoomToTargetIndex);
             Renderer.RemoveActionTick(tickIndex3);
             Renderer.RemoveActionTick(keyUpIndex);
             Renderer.RemoveActionTick(keyDownIndex);
