@@ -1476,7 +1476,7 @@ namespace NewsHelicopter
             }
 
             // true means a live, managed helicopter exists or is still being released.
-            bool cleanDespawn = UpdateAI();
+            bool helicopterExists = UpdateAI();
             // true means the camera is live or still showing static.
             bool needToFocus = UpdateCamera();
 
@@ -1484,7 +1484,7 @@ namespace NewsHelicopter
             // deadline, so the tick rate drops to one second ahead of time. For example, with a 30
             // s gap and a respawn at 300000 ms, the checks start at 255000 ms. The actual spawn
             // still waits for both deadlines further down.
-            bool shouldRespawn = !cleanDespawn && !needToFocus &&
+            bool shouldRespawn = !helicopterExists && !needToFocus &&
                                  gameTime > (gameTimeForRespawn - (timeBetweenSpawnAttempts * 1000) - 15000) &&
                                  isPlayerPlaying && playerWantedLvl >= minWantedLevel &&
                                  !Game.IsMissionActive &&
@@ -1492,11 +1492,11 @@ namespace NewsHelicopter
                                  this.IsZoneAndStatusValidForSpawn();
             // A camera can only stay available while UpdateAI reports a usable helicopter. This
             // clears the flag on the tick the helicopter is lost.
-            canCameraBeActivated = canCameraBeActivated && cleanDespawn;
+            canCameraBeActivated = canCameraBeActivated && helicopterExists;
 
             // With no helicopter, no camera and no spawn pending, the script ticks only every 15
             // s. Any activity switches it to 1 s ticks.
-            if (!shouldRespawn && !needToFocus && !cleanDespawn)
+            if (!shouldRespawn && !needToFocus && !helicopterExists)
             {
                 Interval = 15000;
             }
